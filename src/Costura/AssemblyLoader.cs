@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Costura
 {
@@ -164,6 +165,7 @@ namespace Costura
       return assembly;
     }
 
+    [ModuleInitializer]
     public static void Attach()
     {
       AppDomain currentDomain = AppDomain.CurrentDomain;

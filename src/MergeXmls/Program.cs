@@ -49,7 +49,7 @@ namespace MergeXmls
       log.Log($"Loading target document {targetXmlPath}");
       var targetDocument = XDocument.Load(targetXmlPath);
 
-      log.Log($"Loading target document {sourceXmlPath}");
+      log.Log($"Loading source document {sourceXmlPath}");
       var sourceDocument = XDocument.Load(sourceXmlPath);
 
       var sourceNode = sourceDocument.Root;
