@@ -71,7 +71,7 @@ namespace MergeXmls.Tests
     [InlineData("<r/>", "")]
     public void ErrorsAreLoggedAndLeaveTheTargetUnchanged(string sourceXml, string sourceName)
     {
-      var source = Write("source.xml", sourceXml);
+      Write("source.xml", sourceXml);
       var target = Write("target.xml", "<r>old</r>");
 
       var (code, output) = Main("-s", sourceName == "" ? "" : Path.Combine(folder, sourceName), "-t", target);
