@@ -5,6 +5,6 @@ namespace MergeXmls
   /// </summary>
   public interface ILog
   {
-    void Log(string name);
+    void Log(string message);
   }
 }
