@@ -168,10 +168,7 @@ namespace Costura
     [ModuleInitializer]
     public static void Attach()
     {
-      AppDomain currentDomain = AppDomain.CurrentDomain;
-      {
-        currentDomain.AssemblyResolve += (s, e) => ResolveAssembly(e.Name);
-      }
+      AppDomain.CurrentDomain.AssemblyResolve += (s, e) => ResolveAssembly(e.Name);
     }
   }
 }

@@ -23,8 +23,7 @@ namespace MergeXmls
     [HelpOption]
     public string GetUsage()
     {
-      var help = HelpText.AutoBuild(this, current => HelpText.DefaultParsingErrorsHandler(this, current));
-      return help;
+      return HelpText.AutoBuild(this, current => HelpText.DefaultParsingErrorsHandler(this, current));
     }
   }
 }

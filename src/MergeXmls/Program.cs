@@ -17,8 +17,7 @@ namespace MergeXmls
       ILog logger = new LogToConsole();
       try
       {
-        var success = CommandLine.Parser.Default.ParseArguments(args, options);
-        if (success)
+        if (CommandLine.Parser.Default.ParseArguments(args, options))
         {
           MergeDocuments(logger, options.TargetFileName, options.SourceFileName);
           return 0;
@@ -52,10 +51,7 @@ namespace MergeXmls
       log.Log($"Loading source document {sourceXmlPath}");
       var sourceDocument = XDocument.Load(sourceXmlPath);
 
-      var sourceNode = sourceDocument.Root;
-      var targetNode = targetDocument.Root;
-
-      MergeElements(log, targetNode, sourceNode);
+      MergeElements(log, targetDocument.Root, sourceDocument.Root);
 
       log.Log($"Saving merged document results to {targetXmlPath}");
       // Writes over the target file, so the merge cannot be undone from the output.
