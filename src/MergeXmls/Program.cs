@@ -82,28 +82,28 @@ namespace MergeXmls
         // Counts how many times each child name has been seen. The nth source child with a name
         // pairs with the nth target child with that name. With source <a/><b/><a/>, the second <a>
         // pairs with the target's second <a> (index 1).
-        var sourceElements = source.Elements().GroupBy(it => it.Name).ToDictionary(it => it.Key, it => 0);
+        var occurrences = source.Elements().GroupBy(it => it.Name).ToDictionary(it => it.Key, it => 0);
         foreach (var sourceElement in source.Elements())
         {
           var elementName = sourceElement.Name;
-          var elementIndex = sourceElements[elementName];
+          var elementIndex = occurrences[elementName];
 
           // The index is read before this increment, so elementIndex is 0-based and the logged
           // occurrence is 1-based.
-          sourceElements[elementName]++;
+          occurrences[elementName]++;
 
           // Re-read on every pass, so children appended earlier are counted. A target with one <a>
           // and a source with three <a> ends up with three.
           var targetElements = target.Elements(elementName).ToArray();
           if (targetElements.Length <= elementIndex)
           {
-            log.Log($"Occurence {sourceElements[elementName]} of child node {elementName} not found in target node {targetPath}");
+            log.Log($"Occurence {occurrences[elementName]} of child node {elementName} not found in target node {targetPath}");
             log.Log($"Adding child node {elementName} to target node {targetPath}");
             target.Add(sourceElement);
             continue;
           }
 
-          log.Log($"Occurence {sourceElements[elementName]} of child node {elementName} found in target node {targetPath}");
+          log.Log($"Occurence {occurrences[elementName]} of child node {elementName} found in target node {targetPath}");
           // Only the source name is passed as the parent, so logged paths show a single ancestor.
           MergeElements(log, targetElements[elementIndex], sourceElement, source.Name.ToString());
         }
