@@ -74,9 +74,9 @@ namespace Costura
       if (fullname.EndsWith(".zip"))
       {
         using (var stream = current.GetManifestResourceStream(fullname))
-        using (var deflateStream = new global::System.IO.Compression.DeflateStream(stream, System.IO.Compression.CompressionMode.Decompress))
+        using (var deflateStream = new DeflateStream(stream, CompressionMode.Decompress))
         {
-          var memoryStream = new global::System.IO.MemoryStream();
+          var memoryStream = new MemoryStream();
           CopyTo(deflateStream, memoryStream);
           memoryStream.Position = 0;
           return memoryStream;
